@@ -1,0 +1,10 @@
+using UnityEngine;
+using DarkTonic.MasterAudio;
+
+public class WindObject : MonoBehaviour
+{
+    /// <summary>
+    /// Master Audio sound variation for this wind object, assigned in the Inspector.
+    /// </summary>
+    public SoundGroupVariation m_variation;
+}
