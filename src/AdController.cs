@@ -133,7 +133,7 @@ public class AdController : MonoBehaviour {
     {
         int challengeIndex = Game.Instance.LevelManager.ActiveChallengeIndex;
         float pts = m_slideFirstChallenge + (challengeIndex * m_slidePtsIncrementPerChallenge);
-        if (challengeIndex == Game.Instance.LevelManager.GetChallengeCount)
+        if (challengeIndex == Game.Instance.LevelManager.GetChallengeCount - 1)
         {
             pts += m_slideBonusPtsLastChallenge;
         }
@@ -145,7 +145,7 @@ public class AdController : MonoBehaviour {
     {
         int challengeIndex = Game.Instance.LevelManager.ActiveChallengeIndex;
         float pts = m_failFirstChallenge + (challengeIndex * m_failPtsIncrementPerChallenge);
-        if (challengeIndex == Game.Instance.LevelManager.GetChallengeCount)
+        if (challengeIndex == Game.Instance.LevelManager.GetChallengeCount - 1)
         {
             pts += m_failBonusPtsLastChallenge;
         }

@@ -726,10 +726,10 @@ public class Game : MonoBehaviour
 
 	public void DoJump(int level)
 	{
-		// The value stored under "OverrideSave" is the target held before this call, not the new
-		// level, because the assignment follows it.
-		PlayerPrefs.SetInt("OverrideSave", m_levelToJumpTo);
+		// The new target is taken first and then stored under "OverrideSave", so a jump left
+		// pending when the app closes is applied at the next start.
 		m_levelToJumpTo = level;
+		PlayerPrefs.SetInt("OverrideSave", m_levelToJumpTo);
 		m_needsJump = true;
 	}
 

@@ -131,10 +131,9 @@ public class Milkshake : MonoBehaviour
 			{
 				extraPhysicsObject.transform.SetParent(null, true);
 				Vector3 startPos = new Vector3(extraPhysicsObject.position.x, extraPhysicsObject.position.y, extraPhysicsObject.transform.position.z);
-				// The start position is read from the Rigidbody2D's 2D position and so drops the
-				// transform's z, unlike the straw above, which keeps its z; LerpObjects and
-				// OffsetObjects use whatever is stored here.
-				m_startKinematicPositions.Add(extraPhysicsObject, extraPhysicsObject.position);
+				// The start position keeps the transform's z, as the straw's does above; LerpObjects
+				// and OffsetObjects use whatever is stored here.
+				m_startKinematicPositions.Add(extraPhysicsObject, startPos);
 				m_startKinematicRotations.Add(extraPhysicsObject, Quaternion.AngleAxis(extraPhysicsObject.rotation, new Vector3(0, 0, 1)));
 
 				if (needWindForce)

@@ -93,17 +93,21 @@ public class Host
     }
 
     /// <summary>Presses at the shake, drags back by that many world units over ten frames, holds
-    /// while the game's touch filter settles, and lets go.</summary>
+    /// while the game's touch filter settles, and lets go. The game reads the drag through its
+    /// camera, which zooms out as the pull grows, so each frame aims through the camera as it is.</summary>
     public void Pull(float distance)
     {
         Camera camera = Game.Camera;
         Vector3 shake = Game.Milkshake.transform.position + new Vector3(0, 0.3f, 0);
         Vector3 start = camera.WorldToScreenPoint(shake);
-        Vector3 end = camera.WorldToScreenPoint(shake - new Vector3(distance, 0, 0));
         Mouse(new Vector3(start.x, start.y), true);
-        for (int i = 1; i <= 10; i++) Mouse(Vector3.Lerp(start, end, i / 10f), true);
-        for (int i = 0; i < 20; i++) Mouse(end, true);
-        Mouse(end, false);
+        for (int i = 1; i <= 30; i++)
+        {
+            float worldX = shake.x - distance * Mathf.Min(1f, i / 10f);
+            float halfWidth = camera.orthographicSize * Screen.width / Screen.height;
+            Mouse(new Vector3(((worldX - 5f) / halfWidth + 1f) / 2f * Screen.width, start.y), true);
+        }
+        Mouse(Input.mousePosition, false);
     }
 
     private static T Live<T>() where T : Component
