@@ -4,8 +4,8 @@ using DarkTonic.MasterAudio;
 
 /// <summary>
 /// Loads a level and challenge and builds the bar: each island of Level.CreateGeometry becomes a
-/// polygon collider (layer 8) on its group's "Collider<n>" object, which moves per the challenge's
-/// movements, and islands whose object type has a prefab (goal, ice, mud) get an instance over
+/// path of the polygon collider (layer 8) on its group's "Collider<n>" object, which moves per the
+/// challenge's movements, and islands whose object type has a prefab (goal, ice, mud) get an instance over
 /// them. It also tracks the active level and challenge, wind, teleporters, perfects, level groups
 /// and their colours, background props, goal highlights, and the level's sounds and events.
 /// </summary>
@@ -221,6 +221,9 @@ public class LevelManager : MonoBehaviour
             colliderObject.layer = k_tableLayer;
             colliderObject.transform.SetParent(m_bar, false);
             colliderObject.AddComponent<Rigidbody2D>().isKinematic = true;
+            // One collider a group, one path an island: a shake sliding from island to island
+            // stays in one contact, so Milkshake keeps the platform it rides.
+            colliderObject.AddComponent<PolygonCollider2D>().pathCount = 0;
             m_colliders.Add(colliderObject.transform);
         }
 
@@ -229,7 +232,9 @@ public class LevelManager : MonoBehaviour
         {
             Island island = geometry.m_islands[i];
             Transform group = m_colliders[island.m_group];
-            group.gameObject.AddComponent<PolygonCollider2D>().points = island.GetFullPoints();
+            PolygonCollider2D groupCollider = group.GetComponent<PolygonCollider2D>();
+            groupCollider.pathCount++;
+            groupCollider.SetPath(groupCollider.pathCount - 1, island.GetFullPoints());
 
             IslandVisual visual = new IslandVisual();
             visual.m_objectType = island.m_objectType;

@@ -1,6 +1,7 @@
 // Stand-in for the MasterAudio plug-in (DarkTonic): PlaySound starts a voice (variation) of the
 // named sound, up to 4 voices a sound, with its volume times the master volume and its pitch;
-// a voice plays until Stop. Each sound started is recorded for the host ("sound: ...").
+// a voice plays until Stop. Each sound started, and each playing voice stopped ("sound: NAME stop"),
+// is recorded for the host ("sound: ...").
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
@@ -121,6 +122,7 @@ namespace DarkTonic.MasterAudio
 
         public void Stop(bool stopEndDetection = false, bool skipLinked = false, bool updateQueue = true)
         {
+            if (m_isPlaying) EngineHost.Record("sound", gameObject.name + " stop");
             m_isPlaying = false;
         }
     }

@@ -52,8 +52,22 @@ namespace UnityEngine
     public class Renderer : Component
     {
         [SerializeField] private Material[] m_materials = new Material[0];
+        [NonSerialized] private bool m_instanced;
 
-        public Material[] materials { get { return m_materials; } set { m_materials = value; } }
+        /// <summary>The first read gives this renderer its own copies of its materials, as in Unity.</summary>
+        public Material[] materials
+        {
+            get
+            {
+                if (!m_instanced)
+                {
+                    m_instanced = true;
+                    m_materials = Array.ConvertAll(m_materials, m => m == null ? null : new Material(m.name + " (Instance)") { color = m.color });
+                }
+                return (Material[])m_materials.Clone();
+            }
+            set { m_materials = value; }
+        }
     }
 
     public sealed class MeshRenderer : Renderer { }

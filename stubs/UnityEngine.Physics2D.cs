@@ -118,18 +118,41 @@ namespace UnityEngine
 
     public sealed class PolygonCollider2D : Collider2D
     {
-        public Vector2[] points = new Vector2[0];
+        [SerializeField] private Vector2[][] m_paths = { new Vector2[0] };
 
+        /// <summary>The first path.</summary>
+        public Vector2[] points { get { return m_paths[0]; } set { m_paths[0] = value; } }
+
+        public int pathCount
+        {
+            get { return m_paths.Length; }
+            set
+            {
+                int old = m_paths.Length;
+                Array.Resize(ref m_paths, value);
+                for (int i = old; i < value; i++) m_paths[i] = new Vector2[0];
+            }
+        }
+
+        public Vector2[] GetPath(int index) { return m_paths[index]; }
+
+        public void SetPath(int index, Vector2[] points) { m_paths[index] = points; }
+
+        /// <summary>Inside or on the edge of any of its paths.</summary>
         internal override bool ContainsLocal(Vector2 p)
         {
-            bool inside = false;
-            for (int i = 0, j = points.Length - 1; i < points.Length; j = i++)
+            foreach (Vector2[] path in m_paths)
             {
-                Vector2 a = points[i], b = points[j];
-                if ((a.y > p.y) != (b.y > p.y) && p.x < (b.x - a.x) * (p.y - a.y) / (b.y - a.y) + a.x) inside = !inside;
-                if (DistanceToSegment(p, a, b) <= Physics2D.k_contactOffset) return true;
+                bool inside = false;
+                for (int i = 0, j = path.Length - 1; i < path.Length; j = i++)
+                {
+                    Vector2 a = path[i], b = path[j];
+                    if ((a.y > p.y) != (b.y > p.y) && p.x < (b.x - a.x) * (p.y - a.y) / (b.y - a.y) + a.x) inside = !inside;
+                    if (DistanceToSegment(p, a, b) <= Physics2D.k_contactOffset) return true;
+                }
+                if (inside) return true;
             }
-            return inside;
+            return false;
         }
     }
 

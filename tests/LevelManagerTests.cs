@@ -18,11 +18,12 @@ public class LevelManagerTests
             LevelManager levels = play.Levels;
             GeometryResult geometry = levels.ActiveLevel.CreateGeometry(levels, 0);
             Transform group = Group(levels, 0);
-            PolygonCollider2D[] colliders = group.GetComponents<PolygonCollider2D>();
+            PolygonCollider2D collider = group.GetComponent<PolygonCollider2D>();
             Assert.Equal(8, group.gameObject.layer);
             Assert.True(group.GetComponent<Rigidbody2D>().isKinematic);
-            Assert.Equal(geometry.m_islands.Count, colliders.Length);
-            Assert.Equal(3, colliders.Length);
+            Assert.Equal(3, geometry.m_islands.Count);
+            Assert.Equal(geometry.m_islands.Count, collider.pathCount);
+            Assert.Equal(geometry.m_islands[1].GetFullPoints(), collider.GetPath(1));
 
             Island goal = geometry.m_islands.Single(i => i.m_objectType.m_name == "Goal");
             GoalObject goalObject = group.GetComponentInChildren<GoalObject>();

@@ -115,13 +115,21 @@ public class Host
         return (T)Find(typeof(T).Name);
     }
 
+    /// <summary>The live component of that type, or with "TYPE[N]" the N-th (0 the first made).</summary>
     private static Component Find(string typeName)
     {
+        int index = 0;
+        int bracket = typeName.IndexOf('[');
+        if (bracket > 0)
+        {
+            index = int.Parse(typeName.Substring(bracket + 1).TrimEnd(']'));
+            typeName = typeName.Substring(0, bracket);
+        }
         var all = UnityEngine.Object.FindObjectsOfType(typeof(Component)).Cast<Component>().Where(c => c.GetType().Name == typeName).ToList();
         if (all.Count == 0)
             all = EngineHost.AllComponents().Where(c => c.GetType().Name == typeName && c.transform.root.name != "Assets").ToList();
-        if (all.Count == 0) throw new InvalidOperationException("no live " + typeName);
-        return all[0];
+        if (all.Count <= index) throw new InvalidOperationException("no live " + typeName + (index > 0 ? " number " + index : ""));
+        return all[index];
     }
 
     /// <summary>What a button or an animation event does: METHOD of the live TYPE component.</summary>
@@ -176,9 +184,10 @@ public class Host
             velocity = string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", body.velocity.x, body.velocity.y);
         }
         return string.Format(CultureInfo.InvariantCulture,
-            "state: level={0} challenge={1} state={2} shake={3} velocity={4} furthest={5} perfects={6} endless={7} best={8} assists={9} muted={10} language={11} paused={12} timeScale={13}",
+            "state: level={0} challenge={1} state={2} shake={3} velocity={4} furthest={5} perfects={6} endless={7} best={8} assists={9} muted={10} language={11} paused={12} timeScale={13} wind=({14:F2}, {15:F2})",
             levels.ActiveLevelIndex + 1, levels.ActiveChallengeIndex + 1, Field(Game, "m_state"), position, velocity,
             Game.GetMaxLevelVisited() + 1, levels.GetPerfectCount(), Game.GetCurrentInfiniteScore(), Game.GetBestInfiniteScore(),
-            Game.GetAdAssistChances(), Game.Muted, I2.Loc.LocalizationManager.CurrentLanguage, Game.UI.IsPaused(), Time.timeScale);
+            Game.GetAdAssistChances(), Game.Muted, I2.Loc.LocalizationManager.CurrentLanguage, Game.UI.IsPaused(), Time.timeScale,
+            levels.GetWindDirection().x, levels.GetWindDirection().y);
     }
 }
