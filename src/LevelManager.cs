@@ -5,8 +5,8 @@ using DarkTonic.MasterAudio;
 /// <summary>
 /// Loads a level and challenge and builds the bar: each island of Level.CreateGeometry becomes a
 /// path of the polygon collider (layer 8) on its group's "Collider<n>" object, which moves per the
-/// challenge's movements, and islands whose object type has a prefab (goal, ice, mud) get an instance over
-/// them. It also tracks the active level and challenge, wind, teleporters, perfects, level groups
+/// challenge's movements, and islands whose object type has a prefab (goal, ice, mud) get an
+/// instance over them. It also tracks the active level and challenge, wind, teleporters, perfects, level groups
 /// and their colours, background props, goal highlights, and the level's sounds and events.
 /// </summary>
 public class LevelManager : MonoBehaviour

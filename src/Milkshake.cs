@@ -573,6 +573,10 @@ public class Milkshake : MonoBehaviour
         {
             m_slideAudio.ActingVariation.Stop(updateQueue: false);
         }
+        if (m_goalAudio != null && m_goalAudio.ActingVariation != null)
+        {
+            m_goalAudio.ActingVariation.Stop(updateQueue: false);
+        }
 
 		if (m_leftParticles != null)
 		{
@@ -1072,6 +1076,22 @@ public class Milkshake : MonoBehaviour
             }
 
             m_wasOff = true;
+        }
+
+        // The goal hum fades in while the cup is in a goal and out once it has left.
+        if (m_inGoal > 0)
+        {
+            m_goalTime = Mathf.Min(Game.Instance.AudioController.m_goalHumVolumeCap, m_goalTime + Time.deltaTime * Game.Instance.AudioController.m_goalHumFadeInSpeed);
+            if (!m_goalAudioPlaying)
+            {
+                m_goalAudio = MasterAudio.PlaySound(Game.Instance.AudioController.m_goalHumSound, 0.0f);
+                m_goalAudioPlaying = true;
+            }
+            m_goalAudio.ActingVariation.VarAudio.volume = Game.Instance.Muted ? 0.0f : m_goalTime;
+        }
+        else if (m_goalAudioPlaying)
+        {
+            FadeOutGoalPlayingSound();
         }
     }
 

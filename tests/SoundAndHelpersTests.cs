@@ -33,6 +33,17 @@ public class SoundAndHelpersTests
         Assert.Contains("state=NextLevel", p.State);
     }
 
+    [Fact]
+    public void GoalHumRisesInTheGoalAndFadesAfterTheShakeLeaves()
+    {
+        using var p = Level(0);
+        p.Do("pull 3.2");
+        Assert.True(p.Until(() => EngineHost.AllComponents().OfType<SoundGroupVariation>().Any(v => v.name == "GoalShineHum" && v.VarAudio.volume > 0.05f), 120));
+        var hum = Live<SoundGroupVariation>("GoalShineHum");
+        Assert.True(p.Until(() => !hum.IsPlaying, 300));
+        Assert.True(p.Shake.transform.position.x > 6.5f);
+    }
+
     [Theory]
     [InlineData(3, false, "ShakeSlideIce_03 vol=0.29")]
     [InlineData(4, false, "ShakeTap1_05_general vol=0.29")]
