@@ -267,7 +267,16 @@ namespace UnityEngine.UI
     {
         [SerializeField] private string m_text = "";
 
-        public string text { get { return m_text; } set { m_text = value; } }
+        /// <summary>A new text is what the player sees: it is recorded for the host.</summary>
+        public string text
+        {
+            get { return m_text; }
+            set
+            {
+                if (value != m_text) EngineHost.Record("text", name + ": " + value);
+                m_text = value;
+            }
+        }
     }
 
     public class Selectable : MonoBehaviour
