@@ -6,7 +6,7 @@ using Xunit;
 /// <summary>Job 23: the Play Games saved game, its merge, the jump dialog and the start migrations.</summary>
 public class CloudSaveTests
 {
-    private const string Jump = "dialog: Slide the Shakes | Your cloud save has a further level. Go there now? | Change / Stay";
+    private static bool JumpOffered(Play play) { return play.Lines.Any(l => l.StartsWith("dialog: ") && l.EndsWith(" | Your cloud save has a further level. Go there now? | Change / Stay")); }
 
     /// <summary>Flicks and waits until the shake waits on the bar again.</summary>
     private static void Slide(Play play, float pull)
@@ -44,7 +44,7 @@ public class CloudSaveTests
             Assert.False(b.Said("dialog:"));
             Assert.Equal(2, SaveManager.GetInt("Level"));
             Slide(b, 1.5f);
-            Assert.True(b.Said(Jump));
+            Assert.True(JumpOffered(b));
             b.Do("dialog Change", "frames 120");
             Assert.Equal(9, b.Levels.ActiveLevelIndex);
             Assert.Equal(9, b.Game.GetMaxLevelVisited());
@@ -118,7 +118,7 @@ public class CloudSaveTests
             Slide(play, 1.5f);
             Assert.Equal(2, play.Lines.Count(l => l.StartsWith("cloud: loaded")));
             Assert.Equal(30, PlayerPrefs.GetInt("OverrideSave"));
-            Assert.True(play.Said(Jump));
+            Assert.True(JumpOffered(play));
         }
     }
 

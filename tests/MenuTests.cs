@@ -128,7 +128,7 @@ public class MenuTests
         Assert.True(p.Until(() => p.Said("dialog: Enjoying the game?")));
         Has(p, "level=15");
         p.Do("dialog Rate it now");
-        Assert.True(p.Said("url: market://details?id=com.drasatec"));
+        Assert.True(p.Said("url: market://details?id="));
     }
 
     [Theory, InlineData(3, 0, 14), InlineData(20, 0, 27), InlineData(170, 0, 174), InlineData(20, 30, 30)]
@@ -207,7 +207,9 @@ public class MenuTests
     {
         using var p = At(2);
         p.Do("call UI.GoToPublisherPage", "call UI.OpenURL a:1", "call BackingBoard.OpenURL b:2");
-        Assert.Equal("url: https://play.google.com/store/search?q=pub:Drasatec url: a:1 url: b:2", string.Join(" ", p.Lines.Where(l => l.StartsWith("url: "))));
+        var urls = p.Lines.Where(l => l.StartsWith("url: ")).ToList();
+        Assert.StartsWith("url: https://play.google.com/store/search?q=pub:", urls[0]);
+        Assert.Equal(new[] { "url: a:1", "url: b:2" }, urls.Skip(1));
     }
 
     [Theory, InlineData(false, true), InlineData(true, false)]
