@@ -292,8 +292,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled { get { return m_enabled && m_gameObject.activeInHierarchy; } }
-
         internal void EnsureAwake()
         {
             if (m_awoken) return;
@@ -443,8 +441,6 @@ namespace UnityEngine
             if (m_parent != null) m_parent.m_children.Remove(this);
             m_parent = null;
         }
-
-        public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.m_children.IndexOf(this); }
 
         public void SetSiblingIndex(int index)
         {
