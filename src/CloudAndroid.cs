@@ -62,7 +62,7 @@ public static class CloudAndroid
 
     /// <summary>
     /// Builds a change for each key whose cloud value differs from the local one. The old value is
-    /// the local one (null when the key is absent), the new one the cloud's.
+    /// the local one (the store's default when the key is absent), the new one the cloud's.
     /// </summary>
     static void MergeCloudData(string json)
     {
@@ -75,8 +75,8 @@ public static class CloudAndroid
                 continue;
 
             int cloudValue = (int)cloudData.GetField(key).n;
-            object localValue = SaveManager.HasKey(key) ? (object)SaveManager.GetInt(key) : null;
-            if(localValue == null || (int)localValue != cloudValue)
+            int localValue = SaveManager.GetInt(key);
+            if(localValue != cloudValue)
             {
                 changes.Add(new JCloudKeyValueChange(key, localValue, cloudValue));
             }
@@ -85,8 +85,8 @@ public static class CloudAndroid
         if(cloudData.HasField("Perfect") && cloudData.GetField("Perfect").str != null)
         {
             string cloudPerfect = cloudData.GetField("Perfect").str;
-            object localPerfect = SaveManager.HasKey("Perfect") ? SaveManager.GetString("Perfect") : null;
-            if(localPerfect == null || (string)localPerfect != cloudPerfect)
+            string localPerfect = SaveManager.GetString("Perfect");
+            if(localPerfect != cloudPerfect)
             {
                 changes.Add(new JCloudKeyValueChange("Perfect", localPerfect, cloudPerfect));
             }

@@ -54,25 +54,27 @@ public class CloudSaveTests
     }
 
     [Fact]
-    public void SavesWaitWhileTheJumpIsOfferedAndStayUnlocksItWithAForcedSave()
+    public void NewDeviceSavesWaitWhileTheJumpIsOfferedAndStayUnlocksItWithAForcedSave()
     {
-        using (var play = new Play().Saved("Level", 2))
+        using (var play = new Play().Saved())
         {
             string cloud = WriteCloud(play, "{\"Level\":9,\"infBest\":0,\"Perfect\":\"\"}");
             play.Begin(cloud);
             Slide(play, 2.5f);
-            Assert.Equal(1, play.Levels.ActiveChallengeIndex);
+            Assert.True(JumpOffered(play));
+            Assert.Equal(1, play.Levels.ActiveLevelIndex);
             Assert.False(play.Said("cloud: saved"));
             play.Do("dialog Stay");
             Assert.True(play.Said("cloud: saved Game"));
             Assert.StartsWith("{\"Level\":9,", CloudSave(cloud));
-            Assert.Equal(2, play.Levels.ActiveLevelIndex);
+            Assert.Equal(9, SaveManager.GetInt("Level"));
+            Assert.Equal(1, play.Levels.ActiveLevelIndex);
             Assert.Equal(9, play.Game.GetMaxLevelVisited());
             Assert.False(PlayerPrefs.HasKey("OverrideSave"));
 
             play.Lines.Clear();
-            Slide(play, 3f);
-            Assert.Equal(2, play.Levels.ActiveChallengeIndex);
+            Slide(play, 2.5f);
+            Assert.Equal(1, play.Levels.ActiveChallengeIndex);
             Assert.True(play.Said("cloud: saved Game"));
         }
     }
