@@ -911,6 +911,10 @@ public class Milkshake : MonoBehaviour
         {
             m_slideAudio.ActingVariation.Stop(updateQueue: false);
         }
+        if (m_goalAudio != null && m_goalAudio.ActingVariation != null)
+        {
+            m_goalAudio.ActingVariation.Stop(updateQueue: false);
+        }
 
         // Attached bodies were unparented in Start, so they have to be destroyed here along with
         // the cup.
