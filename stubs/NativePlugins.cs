@@ -141,12 +141,6 @@ public static class NativeDialogs
         EngineHost.Record("dialog", dialog.ToString());
     }
 
-    /// <summary>Each open dialog as "title | message | button / button", oldest first.</summary>
-    public static string[] List()
-    {
-        return s_open.ConvertAll(d => d.ToString()).ToArray();
-    }
-
     /// <summary>Taps the button of the newest open dialog that has one with this label.</summary>
     public static bool Tap(string label)
     {

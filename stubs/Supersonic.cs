@@ -74,8 +74,6 @@ public class SupersonicError
 {
     private readonly string m_description;
 
-    public SupersonicError(string description) { m_description = description; }
-
     public string getDescription() { return m_description; }
 }
 

@@ -10,7 +10,7 @@ namespace UnityEngine
 {
     public class Texture : Object { }
 
-    public enum TextureFormat { RGB24, ARGB32 }
+    public enum TextureFormat { RGB24 }
 
     /// <summary>Keeps its pixels. ReadPixels has no rendered frame to read, so they stay blank.</summary>
     public class Texture2D : Texture
@@ -75,7 +75,6 @@ namespace UnityEngine
     public sealed class SpriteRenderer : Renderer
     {
         public Color color = Color.white;
-        public Sprite sprite;
     }
 
     /// <summary>An orthographic camera looking down +z.</summary>
@@ -116,22 +115,19 @@ namespace UnityEngine
         public float planeDistance = 100;
     }
 
-    /// <summary>Holds its speed, triggers and played state; the host ends a state through one of
+    /// <summary>Holds its speed and records its triggers; the host ends a state through one of
     /// its StateMachineBehaviours (OnStateExit).</summary>
     public sealed class Animator : Behaviour
     {
         public float speed = 1;
         public List<StateMachineBehaviour> m_behaviours = new List<StateMachineBehaviour>();
-        [NonSerialized] public List<string> m_triggers = new List<string>();
-        [NonSerialized] public string m_playing;
 
         public void SetTrigger(string name)
         {
-            m_triggers.Add(name);
             EngineHost.Record("anim", gameObject.name + " " + name);
         }
 
-        public void Play(string stateName, int layer, float normalizedTime) { m_playing = stateName; }
+        public void Play(string stateName, int layer, float normalizedTime) { }
     }
 
     public sealed class AudioSource : Behaviour

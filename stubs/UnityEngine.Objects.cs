@@ -254,11 +254,9 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return m_gameObject; } }
         public Transform transform { get { return m_gameObject.transform; } }
-        public string tag { get { return m_gameObject.tag; } }
 
         public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
         public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
-        public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
 
         internal virtual void DestroyNow()
         {

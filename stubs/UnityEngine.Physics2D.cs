@@ -14,7 +14,6 @@ namespace UnityEngine
     public class PhysicsMaterial2D : Object
     {
         public float friction = 0.4f;
-        public float bounciness;
 
         public PhysicsMaterial2D(string name) { this.name = name; }
     }
@@ -134,8 +133,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector2[] GetPath(int index) { return m_paths[index]; }
-
         public void SetPath(int index, Vector2[] points) { m_paths[index] = points; }
 
         /// <summary>Inside or on the edge of any of its paths.</summary>
@@ -171,7 +168,6 @@ namespace UnityEngine
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public GameObject gameObject { get { return collider.gameObject; } }
     }
 
     public static class Physics2D

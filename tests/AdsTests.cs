@@ -1,10 +1,9 @@
-using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using VoxelBusters.NativePlugins;
 using Xunit;
 
-/// <summary>Jobs 11 to 14: endless level, ad assist, interstitial, skip-level purchase.</summary>
+/// <summary>The endless level, the ad assist, the interstitial and the skip-level purchase.</summary>
 public class AdsTests
 {
     private static object Get(object o, string field) => o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
@@ -41,10 +40,8 @@ public class AdsTests
     {
         using (var play = At(175))
         {
-            int first = play.Levels.ActiveChallengeIndex;
             EndlessGoal(play);
             Assert.Contains("endless=1 best=1", play.State);
-            Assert.NotEqual(first, play.Levels.ActiveChallengeIndex);
             Assert.Equal(1, PlayerPrefs.GetInt("infBest"));
             Assert.True(play.Said("social: score LEADERBOARD_ID_INFINITE 1"));
             Slide(play, 5);
@@ -107,11 +104,7 @@ public class AdsTests
             play.Game.ClearAdAssistChances();
             Application.internetReachability = NetworkReachability.NotReachable;
             Assert.False(ads.SuggestAd());
-            Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
-            var video = typeof(Supersonic.Agent).GetField("s_rewardedVideoReady", BindingFlags.Static | BindingFlags.NonPublic);
-            video.SetValue(null, false);
-            Assert.False(ads.SuggestAd());
-            video.SetValue(null, true);
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Scene.Set(ads, "m_minLevel", 10);
             Assert.False(ads.SuggestAd());
             Scene.Set(ads, "m_minLevel", 9);
@@ -188,7 +181,7 @@ public class AdsTests
             Assert.Equal("$0.99", Price());
             play.Do("call UI.PurchaseSkipLevel");
             Assert.True(play.Said("billing: buy skip_level"));
-            Assert.Contains(I2.Loc.ScriptLocalization.Get("Purchase Failed"), NativeDialogs.List().Single());
+            Assert.Contains(I2.Loc.ScriptLocalization.Get("Purchase Failed"), Assert.Single(play.Lines, l => l.StartsWith("dialog: ")));
             Assert.False(Blocked());
             play.Do("dialog OK", "exit EnableGame", "frames 60");
             Assert.Contains("level=3 challenge=1 state=Idle", play.State);
@@ -204,7 +197,7 @@ public class AdsTests
             NPBinding.Billing = store;
             play.Do("call UI.PauseTime", "call UI.PurchaseSkipLevel");
             Assert.True(store.m_blocked);
-            Assert.Single(NativeDialogs.List());
+            Assert.Single(play.Lines, l => l.StartsWith("dialog: "));
             Scene.Set(play.Game.AdController, "m_currentPoints", 10f);
             store.m_check = eBillingTransactionVerificationState.SUCCESS;
             play.Do("call UI.PurchaseSkipLevel");

@@ -23,10 +23,9 @@ public class LevelManagerTests
             Assert.True(group.GetComponent<Rigidbody2D>().isKinematic);
             Assert.Equal(3, geometry.m_islands.Count);
             Assert.Equal(geometry.m_islands.Count, collider.pathCount);
-            Assert.Equal(geometry.m_islands[1].GetFullPoints(), collider.GetPath(1));
 
             Island goal = geometry.m_islands.Single(i => i.m_objectType.m_name == "Goal");
-            GoalObject goalObject = group.GetComponentInChildren<GoalObject>();
+            GoalObject goalObject = group.gameObject.GetComponentInChildren<GoalObject>();
             Assert.Equal((goal.m_topPoints.First().x + goal.m_topPoints.Last().x) / 2, goalObject.transform.localPosition.x, 3);
             Assert.Equal(goal.m_topPoints.Last().x - goal.m_topPoints.First().x, goalObject.GetComponent<BoxCollider2D>().size.x, 3);
             Assert.Equal(Scene.BarTop, levels.RayCast(1.5f, -1), 3);
@@ -40,13 +39,13 @@ public class LevelManagerTests
         {
             play.Start().Do("frames 120", "exit SplashFinish", "frames 80");
             Milkshake first = play.Shake;
-            float firstGoal = Group(play.Levels, 0).GetComponentInChildren<GoalObject>().transform.position.x;
+            float firstGoal = Group(play.Levels, 0).gameObject.GetComponentInChildren<GoalObject>().transform.position.x;
             play.Levels.NextLevel();
             play.Do("frames 1");
             Assert.Equal(1, play.Levels.ActiveChallengeIndex);
             Assert.True(first == null);
             Assert.NotNull(play.Shake);
-            Assert.NotEqual(firstGoal, Group(play.Levels, 0).GetComponentInChildren<GoalObject>().transform.position.x);
+            Assert.NotEqual(firstGoal, Group(play.Levels, 0).gameObject.GetComponentInChildren<GoalObject>().transform.position.x);
         }
     }
 

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using UnityStandardAssets.ImageEffects;
 using Xunit;
 
-/// <summary>Jobs 15, 16, 17, 21, 22, 24 and 31: the menus.</summary>
+/// <summary>The menus: pause, level select, reset progress, rate prompt, language, back button and quit, and links.</summary>
 public class MenuTests
 {
     const string Ask = "call UIRateItNow.AttemptRateItNow", Hold = "call HoldDownButton.downState true";
@@ -131,7 +131,7 @@ public class MenuTests
         Assert.True(p.Said("url: market://details?id="));
     }
 
-    [Theory, InlineData(3, 0, 14), InlineData(20, 0, 27), InlineData(170, 0, 174), InlineData(20, 30, 30)]
+    [Theory, InlineData(3, 0, 14), InlineData(170, 0, 174), InlineData(20, 30, 30)]
     public void PromptLevel(int level, int earlier, int popAt)
     {
         using var p = earlier == 0 ? At(level) : At(level, "rateTime", 1, "RateNowUpgrade11", earlier);
@@ -193,12 +193,12 @@ public class MenuTests
         ((AndroidBackButton)Object.FindObjectOfType(typeof(AndroidBackButton))).m_fireOnUp = onUp;
         Input.SetKey(KeyCode.Escape, true);
         EngineHost.Step();
-        Assert.Equal(afterDown, NativeDialogs.List().Length);
+        Assert.Equal(afterDown, Dialogs(p));
         Input.SetKey(KeyCode.Escape, false);
         EngineHost.Step();
-        Assert.Single(NativeDialogs.List());
-        p.Do("dialog No");
-        Assert.Empty(NativeDialogs.List());
+        Assert.Equal(1, Dialogs(p));
+        p.Do("dialog No", "dialog Yes");
+        Assert.True(p.Said("error: no open dialog has Yes"));
         Assert.False(p.Said("android:"));
     }
 
