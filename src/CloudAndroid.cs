@@ -17,7 +17,10 @@ public static class CloudAndroid
     {
         if(!PlayGamesPlatform.Instance.IsAuthenticated())
         {
-            callback?.Invoke(false);
+            if(callback != null)
+            {
+                callback(false);
+            }
             return;
         }
 
@@ -26,14 +29,20 @@ public static class CloudAndroid
         {
             if(status != SavedGameRequestStatus.Success)
             {
-                callback?.Invoke(false);
+                if(callback != null)
+                {
+                    callback(false);
+                }
                 return;
             }
 
             SavedGameMetadataUpdate update = new SavedGameMetadataUpdate.Builder().Build();
             savedGameClient.CommitUpdate(metadata, update, data, (SavedGameRequestStatus commitStatus, ISavedGameMetadata committed) =>
             {
-                callback?.Invoke(commitStatus == SavedGameRequestStatus.Success);
+                if(callback != null)
+                {
+                    callback(commitStatus == SavedGameRequestStatus.Success);
+                }
             });
         });
     }

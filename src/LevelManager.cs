@@ -6,8 +6,9 @@ using DarkTonic.MasterAudio;
 /// Loads a level and challenge and builds the bar: each island of Level.CreateGeometry becomes a
 /// path of the polygon collider (layer 8) on its group's "Collider<n>" object, which moves per the
 /// challenge's movements, and islands whose object type has a prefab (goal, ice, mud) get an
-/// instance over them. It also tracks the active level and challenge, wind, teleporters, perfects, level groups
-/// and their colours, background props, goal highlights, and the level's sounds and events.
+/// instance over them. It also tracks the active level and challenge, wind, teleporters, perfects,
+/// level groups and their colours, background props, goal highlights, and the level's sounds and
+/// events.
 /// </summary>
 public class LevelManager : MonoBehaviour
 {
@@ -144,14 +145,18 @@ public class LevelManager : MonoBehaviour
         }
     }
 
-    /// <summary>The same challenge again, with the same wind.</summary>
+    /// <summary>
+    /// The same challenge again, with the same wind.
+    /// </summary>
     public void RestartChallenge()
     {
         BuildBar();
         Game.Instance.RecreateMilkshake();
     }
 
-    /// <summary>Back to the first challenge; Game recreates the shake itself.</summary>
+    /// <summary>
+    /// Back to the first challenge; Game recreates the shake itself.
+    /// </summary>
     public void RestartLevel()
     {
         m_activeChallenge = 0;
@@ -168,19 +173,12 @@ public class LevelManager : MonoBehaviour
         Game.Instance.RecreateMilkshake();
     }
 
-    /// <summary>Picks a challenge of the endless level, another than the active one when it can.</summary>
+    /// <summary>
+    /// Picks any challenge of the endless level for its next load.
+    /// </summary>
     public void PickRandomChallenge()
     {
-        int count = m_levels[m_properties.m_levelForInfinity].m_challenges.Count;
-        m_nextRandomChallenge = Random.Range(0, count);
-        if (count > 1 && IsInfiniteLevel())
-        {
-            m_nextRandomChallenge = Random.Range(0, count - 1);
-            if (m_nextRandomChallenge >= m_activeChallenge)
-            {
-                m_nextRandomChallenge++;
-            }
-        }
+        m_nextRandomChallenge = Random.Range(0, m_levels[m_properties.m_levelForInfinity].m_challenges.Count);
     }
 
     public int NextRandomLevel()
@@ -268,7 +266,9 @@ public class LevelManager : MonoBehaviour
         MovePlatforms();
     }
 
-    /// <summary>The bar's top height at x for that challenge (-1: the active one).</summary>
+    /// <summary>
+    /// The bar's top height at x for that challenge (-1: the active one).
+    /// </summary>
     public float RayCast(float x, int challenge)
     {
         GeometryResult geometry = ActiveLevel.CreateGeometry(this, challenge == -1 ? m_activeChallenge : challenge);
@@ -398,7 +398,9 @@ public class LevelManager : MonoBehaviour
         return ActiveChallenge.m_teleporterExitAngle;
     }
 
-    /// <summary>The exit's own velocity, averaged over the last m_teleporterSmoothFrames frames.</summary>
+    /// <summary>
+    /// The exit's own velocity, averaged over the last m_teleporterSmoothFrames frames.
+    /// </summary>
     public Vector2 GetTeleporterExitVelocity()
     {
         Vector2 sum = Vector2.zero;
@@ -443,7 +445,9 @@ public class LevelManager : MonoBehaviour
 
     #region Perfects
 
-    /// <summary>One character a level before the endless one, '1' when perfected.</summary>
+    /// <summary>
+    /// One character a level before the endless one, '1' when perfected.
+    /// </summary>
     private char[] PerfectBoard()
     {
         string saved = SaveManager.HasKey("Perfect") ? SaveManager.GetString("Perfect") : string.Empty;
@@ -567,7 +571,9 @@ public class LevelManager : MonoBehaviour
         }
     }
 
-    /// <summary>The colours of the group just unlocked, for the new-shake card.</summary>
+    /// <summary>
+    /// The colours of the group just unlocked, for the new-shake card.
+    /// </summary>
     public void SetColorsNewShake()
     {
         SetGlobalColors(Mathf.Min(m_activeLevel / GetGroupDivisor() + 1, GetGroupCount() - 1));
