@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 23: the Play Games saved game, its merge, the jump dialog and the start migrations.</summary>
+/// <summary>The cloud save: the Play Games saved game, its merge, the jump dialog and the start migrations.</summary>
 public class CloudSaveTests
 {
     private static bool JumpOffered(Play play) { return play.Lines.Any(l => l.StartsWith("dialog: ") && l.EndsWith(" | Your cloud save has a further level. Go there now? | Change / Stay")); }
@@ -103,6 +103,18 @@ public class CloudSaveTests
             play.Begin(WriteCloud(play, "{\"Level\":3,\"infBest\":4,\"Perfect\":\"\"}"));
             Assert.Equal(4, SaveManager.GetInt("infBest"));
             Assert.Equal(4, play.Game.GetBestInfiniteScore());
+        }
+    }
+
+    [Fact]
+    public void CloudPerfectsAreMergedAndEqualValuesAreLeftAlone()
+    {
+        using (var play = new Play().Saved("Level", 12, "infBest", 5, "Perfect", "0011"))
+        {
+            play.Begin(WriteCloud(play, "{\"Level\":12,\"infBest\":5,\"Perfect\":\"1100\"}"));
+            Assert.StartsWith("1111", SaveManager.GetString("Perfect"));
+            Assert.Equal(0, play.Game.GetBestInfiniteScore());
+            Assert.False(PlayerPrefs.HasKey("OverrideSave"));
         }
     }
 

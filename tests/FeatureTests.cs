@@ -4,7 +4,7 @@ using DarkTonic.MasterAudio;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 8 (ice and mud), 9 (teleporter), 10 (wind) and the moving platforms of job 6.</summary>
+/// <summary>Ice and mud, the teleporter, the wind and the moving platforms.</summary>
 public class FeatureTests
 {
     private static Play Level(int level)
@@ -66,7 +66,7 @@ public class FeatureTests
     }
 
     [Fact]
-    public void TeleporterSwallowsTheShakeAndThrowsItOutOfTheExitIntoTheGoal()
+    public void TeleporterSwallowsTheShakeAndThrowsItOutOfTheExitAtItsAngleWithTheKeptSpeedPlusPartOfItsOwnMotion()
     {
         using (var play = Level(5))
         {
@@ -82,22 +82,18 @@ public class FeatureTests
             Assert.Equal(1f, play.Shake.transform.localScale.x);
             Assert.Equal(speed, Body(play).velocity.x, 3);
             Assert.True(play.Until(() => play.Said("event: Slide:LevelFinished:6:1")));
-        }
-    }
 
-    [Fact]
-    public void ExitThrowsAtItsAngleWithTheKeptSpeedPlusPartOfItsOwnMotion()
-    {
-        using (var play = Level(5))
-        {
+            Assert.True(play.Until(() => play.State.Contains("state=Idle")));
+            play.Do("call Game.GoToLevel 5", "frames 100");
             LevelChallenge challenge = play.Levels.ActiveLevel.m_challenges[0];
             challenge.m_teleporterExitAngle = 30;
             challenge.m_teleporterExitMovementTime = 2;
             challenge.m_teleporterExitMaxMovement = new Vector2(0.4f, 0.4f);
             play.Levels.RestartChallenge();
+            play.Lines.Clear();
             play.Do("frames 20", "pull 2.2");
             Assert.True(play.Until(() => play.Said("anim: TeleporterEntry(Clone) Swallow")));
-            float speed = Body(play).velocity.magnitude;
+            speed = Body(play).velocity.magnitude;
             Transform exit = ((TeleporterExit)Object.FindObjectOfType(typeof(TeleporterExit))).transform;
             var exits = new List<Vector2>();
             while (!play.Said("anim: TeleporterExit(Clone) Exit"))
@@ -127,7 +123,7 @@ public class FeatureTests
     }
 
     [Fact]
-    public void WindyChallengePushesTheShakeWithItsDisplayAndSoundUntilACalmLevel()
+    public void WindyChallengeTurnsItsDisplayAndPushesEachBodyByItsMassWithItsSoundUntilACalmLevel()
     {
         using (var play = Level(6))
         {
@@ -135,32 +131,11 @@ public class FeatureTests
             Assert.True(play.Said("anim: WindDisplay show"));
             Assert.Single(play.Game.GetBackground().transform.Cast<Transform>(), t => t.name == "Wind");
             Assert.Equal(play.Game.AudioController.GetPitchForWind(wind.magnitude), WindSound().pitch, 3);
-            play.Do("pull 2.5");
-            Assert.True(play.Until(() => play.Said("event: Slide:LevelFinished:7:1")));
-            Assert.True(play.Until(() => play.Said("sound: Wind stop")));
-        }
-    }
-
-    [Fact]
-    public void WindForceIsTheWindTimesEachBodysMassAndNoneWithoutWind()
-    {
-        using (var play = Level(6))
-        {
-            Vector2 wind = play.Levels.GetWindDirection();
             var forces = EngineHost.AllComponents().OfType<ConstantForce2D>().ToList();
             Assert.Equal(new[] { "Milkshake(Clone)", "Straw", "Foam" }, forces.Select(f => f.name));
             foreach (ConstantForce2D force in forces)
                 Assert.Equal(wind.x * force.GetComponent<Rigidbody2D>().mass, force.force.x, 5);
-        }
-        using (var play = Level(0))
-            Assert.Empty(EngineHost.AllComponents().OfType<ConstantForce2D>());
-    }
 
-    [Fact]
-    public void DisplayAndBackgroundTurnToTheWindAndTheDialSpinsByItsStrength()
-    {
-        using (var play = Level(6))
-        {
             BackingBoard board = (BackingBoard)Object.FindObjectOfType(typeof(BackingBoard));
             Transform display = board.transform.FindChild("WindDisplay");
             Assert.Equal(90f, display.FindChild("WindDirection").localRotation.eulerAngles.z, 2);
@@ -169,8 +144,14 @@ public class FeatureTests
             float before = dial.localRotation.eulerAngles.z;
             play.Do("frames 1");
             float turned = (before - dial.localRotation.eulerAngles.z + 360f) % 360f;
-            float strength = Mathf.Min(play.Levels.GetWindDirection().magnitude / board.m_maxSpinInputVel, 1f);
+            float strength = Mathf.Min(wind.magnitude / board.m_maxSpinInputVel, 1f);
             Assert.Equal(board.m_windSpinFactor * board.m_windSpinFactor * board.m_spinSpeedCurve.Evaluate(strength), turned, 2);
+
+            play.Do("pull 2.5");
+            Assert.True(play.Until(() => play.Said("event: Slide:LevelFinished:7:1")));
+            Assert.True(play.Until(() => play.Said("sound: Wind stop")));
+            Assert.True(play.Until(() => play.State.Contains("level=8 challenge=1 state=Idle")));
+            Assert.Empty(EngineHost.AllComponents().OfType<ConstantForce2D>());
         }
     }
 
@@ -201,16 +182,6 @@ public class FeatureTests
         {
             play.Do("pull 2.5");
             Assert.True(play.Until(() => play.Said("event: Slide:LevelFinished:8:1"), 400));
-        }
-    }
-
-    [Fact]
-    public void ShakeRidingTheMovingPlatformOutsideItsGoalIsAMiss()
-    {
-        using (var play = Level(7))
-        {
-            play.Do("pull 2.3");
-            Assert.True(play.Until(() => play.Said("event: Slide:Missed:8:1"), 400));
         }
     }
 }

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 3 to 7: the flick, challenge outcomes, level complete, level building, goal highlight.</summary>
+/// <summary>The flick, challenge outcomes, level complete, level building and the goal highlight.</summary>
 public class PlayTests
 {
     private static string Idle(int level, int challenge) { return "level=" + level + " challenge=" + challenge + " state=Idle"; }
@@ -25,7 +25,7 @@ public class PlayTests
     private static bool Shown(Play play, string name) { return play.Game.UI.transform.FindChild("PopupParent").FindChild("PopUp").FindChild(name).gameObject.activeSelf; }
 
     [Fact]
-    public void PullZoomsClicksAndSlidesTheShakeIntoTheGoal()
+    public void PullZoomsClicksSlidesIntoTheGoalCelebratesWipesAndLoadsTheNextLevelSaved()
     {
         using (var play = new Play().Begin())
         {
@@ -38,6 +38,15 @@ public class PlayTests
             Wait(play, "state=NextLevelBarOff");
             Assert.InRange(play.Shake.transform.position.x, 5.5f, 6.5f);
             Assert.Equal(1f, Glow().color.a, 3);
+            Assert.True(play.Said("anim: PopupParent Show"));
+            Assert.True(Shown(play, "PerfectStar"));
+            GameObject old = play.Game.GetBackground();
+            Assert.True(play.Until(() => play.Levels.transform.localPosition.x < -5f));
+
+            Assert.True(play.Until(() => old == null));
+            Wait(play, Idle(2, 1));
+            Assert.Equal(1, SaveManager.GetInt("Level"));
+            Assert.True(play.Levels.HasUserPerfectedLevel(0));
         }
     }
 
@@ -121,25 +130,6 @@ public class PlayTests
             Assert.True(play.Until(() => FilledDots() == 0));
             Wait(play, Idle(3, 1));
             Assert.False(play.Said("anim: Pause showAd"));
-        }
-    }
-
-    [Fact]
-    public void LastGoalCelebratesWipesAndLoadsTheNextLevelSaved()
-    {
-        using (var play = new Play().Begin())
-        {
-            play.Do("pull 2.5");
-            Wait(play, "state=NextLevelBarOff");
-            Assert.True(play.Said("anim: PopupParent Show"));
-            Assert.True(Shown(play, "PerfectStar"));
-            GameObject old = play.Game.GetBackground();
-            Assert.True(play.Until(() => play.Levels.transform.localPosition.x < -5f));
-
-            Assert.True(play.Until(() => old == null));
-            Wait(play, Idle(2, 1));
-            Assert.Equal(1, SaveManager.GetInt("Level"));
-            Assert.True(play.Levels.HasUserPerfectedLevel(0));
         }
     }
 

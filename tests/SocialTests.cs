@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 18-20: Shakeopedia, screenshot sharing, leaderboards and achievements.</summary>
+/// <summary>Shakeopedia, screenshot sharing, leaderboards and achievements.</summary>
 public class SocialTests
 {
     private static Transform Part(Transform t, string name)

@@ -129,7 +129,8 @@ public class SoundAndHelpersTests
     {
         using var p = Level(0);
         Transform big = Live<RectTransform>("BigHand"), little = Live<RectTransform>("LittleHand");
-        Func<bool> right = () => { var t = DateTime.Now; return Same(big.eulerAngles.z, -6f * t.Minute) && Same(little.eulerAngles.z, -(t.Hour % 12 * 60 + t.Minute) / 2f); };
+        // The hands were set at most a minute ago, so they show this minute or the one before.
+        Func<bool> right = () => { var now = DateTime.Now; return new[] { now, now.AddMinutes(-1) }.Any(t => Same(big.eulerAngles.z, -6f * t.Minute) && Same(little.eulerAngles.z, -(t.Hour % 12 * 60 + t.Minute) / 2f)); };
         Action wrong = () => big.rotation = little.rotation = Quaternion.Euler(0, 0, 0.25f);
         Assert.True(right());
         wrong();

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 1 and 2: the start from a save, the splash and the new player's tutorial.</summary>
+/// <summary>The start from a save, the splash and the new player's tutorial.</summary>
 public class StartTests
 {
     [Fact]
