@@ -11,7 +11,6 @@ public class AdsTests
     private static string Price() => ((UnityEngine.UI.Text)Get(Game.Instance.UI, "m_buyPriceText")).text;
     private static float Points() => (float)Get(Game.Instance.AdController, "m_currentPoints");
     private static Play At(int level) => new Play().Saved("Level", level, "seenTutorial", 1).Begin();
-    private static void Idle(Play p) => Assert.True(p.Until(() => p.State.Contains("state=Idle")));
 
     // Pulls, then waits for the next shake on the bar or a pause.
     private static void Slide(Play p, float pull)
@@ -62,7 +61,7 @@ public class AdsTests
             Assert.Equal(0f, Points());
             play.Do("call UI.WatchAd", "exit EnableGame");
             Assert.True(play.Said("anim: AdAssist showExtras"));
-            Idle(play);
+            play.Wait("state=Idle");
             Slide(play, 5);
             Assert.Contains("challenge=3 state=Idle", play.State);
             Assert.Equal(2, play.Game.GetAdAssistChances());
@@ -130,7 +129,7 @@ public class AdsTests
             Assert.Contains("state=WaitForAd", play.State);
             Assert.Equal(0f, Points());
             play.Do("call UI.WatchAd", "exit EnableGame");
-            Idle(play);
+            play.Wait("state=Idle");
             for (int i = 0; i < 3; i++) Slide(play, 5);
             Assert.Contains("endless=3 best=3 assists=0", play.State);
             Assert.True(play.Said("anim: AdAssist hideExtras"));
@@ -160,7 +159,7 @@ public class AdsTests
         using (var play = new Play().Saved("Level", 20, "Replay", 6, "seenTutorial", 1).Begin())
         {
             play.Game.GoToLevel(0);
-            Idle(play);
+            play.Wait("state=Idle");
             Slide(play, 2.5f);
             Assert.Contains("level=2 challenge=1", play.State);
             Assert.True(play.Said("ad: interstitial shown"));
@@ -203,7 +202,7 @@ public class AdsTests
             play.Do("call UI.PurchaseSkipLevel");
             Assert.Equal(5f, Points());
             play.Do("exit EnableGame");
-            Assert.True(play.Until(() => play.State.Contains("level=4 challenge=1 state=Idle")));
+            play.Wait("level=4 challenge=1 state=Idle");
         }
     }
 

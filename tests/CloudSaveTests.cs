@@ -12,7 +12,7 @@ public class CloudSaveTests
     private static void Slide(Play play, float pull)
     {
         play.Do("pull " + pull.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        Assert.True(play.Until(() => play.State.Contains("state=Idle")));
+        play.Wait("state=Idle");
     }
 
     private static string CloudSave(string cloud) { return File.ReadAllText(Path.Combine(cloud, "Game.sav")); }

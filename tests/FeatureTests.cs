@@ -83,7 +83,7 @@ public class FeatureTests
             Assert.Equal(speed, Body(play).velocity.x, 3);
             Assert.True(play.Until(() => play.Said("event: Slide:LevelFinished:6:1")));
 
-            Assert.True(play.Until(() => play.State.Contains("state=Idle")));
+            play.Wait("state=Idle");
             play.Do("call Game.GoToLevel 5", "frames 100");
             LevelChallenge challenge = play.Levels.ActiveLevel.m_challenges[0];
             challenge.m_teleporterExitAngle = 30;
@@ -150,7 +150,7 @@ public class FeatureTests
             play.Do("pull 2.5");
             Assert.True(play.Until(() => play.Said("event: Slide:LevelFinished:7:1")));
             Assert.True(play.Until(() => play.Said("sound: Wind stop")));
-            Assert.True(play.Until(() => play.State.Contains("level=8 challenge=1 state=Idle")));
+            play.Wait("level=8 challenge=1 state=Idle");
             Assert.Empty(EngineHost.AllComponents().OfType<ConstantForce2D>());
         }
     }
@@ -165,7 +165,7 @@ public class FeatureTests
             for (int i = 0; i < 3; i++)
             {
                 play.Do("pull 5");
-                Assert.True(play.Until(() => play.State.Contains("state=Idle")));
+                play.Wait("state=Idle");
                 Vector2 wind = play.Levels.GetWindDirection();
                 winds.Add(wind.x);
                 Assert.Equal(play.Game.AudioController.GetPitchForWind(wind.magnitude), WindSound().pitch, 3);

@@ -63,6 +63,9 @@ public sealed class Play : IDisposable
         return condition();
     }
 
+    /// <summary>Frames until the state line shows that text; the test fails if it never does.</summary>
+    public void Wait(string state) { Assert.True(Until(() => State.Contains(state)), state); }
+
     public void Dispose()
     {
         EngineHost.Reset();

@@ -8,8 +8,6 @@ public class PlayTests
 {
     private static string Idle(int level, int challenge) { return "level=" + level + " challenge=" + challenge + " state=Idle"; }
 
-    private static void Wait(Play play, string state) { Assert.True(play.Until(() => play.State.Contains(state)), state); }
-
     private static T[] All<T>() where T : Object { return Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 
     private static int FilledDots()
@@ -35,7 +33,7 @@ public class PlayTests
             Assert.True(play.Game.GetBackground().transform.localPosition.x > background);
             Assert.True(play.Said("anim: PowerArrow(Clone) PopIn"));
             Assert.True(play.Said("sound: PullbackClick") && play.Said("sound: WhooshMedium"));
-            Wait(play, "state=NextLevelBarOff");
+            play.Wait("state=NextLevelBarOff");
             Assert.InRange(play.Shake.transform.position.x, 5.5f, 6.5f);
             Assert.Equal(1f, Glow().color.a, 3);
             Assert.True(play.Said("anim: PopupParent Show"));
@@ -44,7 +42,7 @@ public class PlayTests
             Assert.True(play.Until(() => play.Levels.transform.localPosition.x < -5f));
 
             Assert.True(play.Until(() => old == null));
-            Wait(play, Idle(2, 1));
+            play.Wait(Idle(2, 1));
             Assert.Equal(1, SaveManager.GetInt("Level"));
             Assert.True(play.Levels.HasUserPerfectedLevel(0));
         }
@@ -72,7 +70,7 @@ public class PlayTests
         using (var play = new Play().Saved("Level", 1, "seenTutorial", 1).Begin())
         {
             play.Do("pull 2.5");
-            Wait(play, Idle(2, 2));
+            play.Wait(Idle(2, 2));
             Assert.Contains("shake=(1.50, -1.00)", play.State);
             Assert.True(play.Said("event: Slide:Target:2:1"));
             Assert.Equal(1, FilledDots());
@@ -86,7 +84,7 @@ public class PlayTests
         using (var play = new Play().Begin())
         {
             play.Do("pull 1.5");
-            Wait(play, "state=MilkshakeResetting");
+            play.Wait("state=MilkshakeResetting");
             Assert.InRange(play.Shake.transform.position.x, 2.8f, 3.6f);
             Transform foam = All<Rigidbody2D>().Single(b => b.name == "Foam").transform;
             while (play.State.Contains("state=MilkshakeResetting"))
@@ -94,16 +92,16 @@ public class PlayTests
                 Assert.Equal(-0.1f, foam.position.z, 4);
                 play.Do("frames 1");
             }
-            Wait(play, Idle(1, 1));
+            play.Wait(Idle(1, 1));
             Assert.Single(All<Rigidbody2D>(), b => b.name == "Foam");
             Assert.True(play.Said("event: Slide:Missed:1:1"));
             Assert.False(play.Levels.IsCurrentLevelPerfect());
 
             play.Do("pull 2.5");
-            Wait(play, "state=NextLevelBarOff");
+            play.Wait("state=NextLevelBarOff");
             Assert.False(Shown(play, "PerfectStar"));
             Assert.True(Shown(play, "DefaultText"));
-            Wait(play, Idle(2, 1));
+            play.Wait(Idle(2, 1));
             Assert.Equal(0, play.Levels.GetPerfectCount());
         }
     }
@@ -114,7 +112,7 @@ public class PlayTests
         using (var play = new Play().Saved("Level", 2, "seenTutorial", 1).Begin())
         {
             play.Do("key RightArrow", "key RightArrow");
-            Wait(play, Idle(3, 3));
+            play.Wait(Idle(3, 3));
             Assert.Equal(2, FilledDots());
             play.Do("pull 5");
             Assert.True(play.Until(() => play.Said("event: Slide:Crash:3:3")));
@@ -128,7 +126,7 @@ public class PlayTests
             Assert.Contains("state=RemovingChallengeProgress", play.State);
             Assert.True(Live("FailEffect(Clone)"));
             Assert.True(play.Until(() => FilledDots() == 0));
-            Wait(play, Idle(3, 1));
+            play.Wait(Idle(3, 1));
             Assert.False(play.Said("anim: Pause showAd"));
         }
     }

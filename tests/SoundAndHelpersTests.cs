@@ -42,7 +42,7 @@ public class SoundAndHelpersTests
         var hum = Live<SoundGroupVariation>("GoalShineHum");
         Assert.True(p.Until(() => !hum.IsPlaying, 300));
         Assert.True(p.Shake.transform.position.x > 6.5f);
-        Assert.True(p.Until(() => p.State.Contains("state=Idle")));
+        p.Wait("state=Idle");
         p.Lines.Clear();
         p.Do("pull 2.5", "frames 60", "key L");
         Assert.True(p.Said("sound: GoalShineHum stop") && p.Levels.ActiveLevelIndex == 1);
