@@ -189,7 +189,11 @@ public class AdController : MonoBehaviour {
     {
         m_faceboookInterstialLoaded = false;
 
-        var ad = new InterstitialAd(m_facebookPlacementAndroid);
+        string placement = m_facebookPlacement;
+#if UNITY_ANDROID
+        placement = m_facebookPlacementAndroid;
+#endif
+        var ad = new InterstitialAd(placement);
 
         // If this instance of interstitial ad was created previously then also there is no problem,
         // because the call Dispose() automatically delete the old instance

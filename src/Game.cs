@@ -645,15 +645,17 @@ public class Game : MonoBehaviour
 
 	/// <summary>
 	/// An achievement is only reported in a shipping build, and only once per ID. The PlayerPrefs
-	/// flag is set before reporting, so a report that fails is not retried.
+	/// flag is set once a report succeeds, so a report that fails is tried again.
 	/// </summary>
 	public void GiveAchievement(string ID)
 	{
 		if (m_shippingBuild && !PlayerPrefs.HasKey(ID))
 		{
-			PlayerPrefs.SetInt(ID, 1);
-
-			Social.ReportProgress(ID, 100.0, null);
+			Social.ReportProgress(ID, 100.0, (bool success) =>
+			{
+				if (success)
+					PlayerPrefs.SetInt(ID, 1);
+			});
 		}
 	}
 

@@ -756,9 +756,7 @@ public class Milkshake : MonoBehaviour
             m_lastPos = new Vector2(m_rgParent.transform.position.x, m_rgParent.transform.position.y);
         }
 
-        // Only positive angular velocity is compared, so any spin in the negative direction passes
-        // this test.
-        if ((vel.sqrMagnitude < 0.01f && m_rigidBody.angularVelocity < m_minAngularVelocity && m_haveActed))
+        if ((vel.sqrMagnitude < 0.01f && Mathf.Abs(m_rigidBody.angularVelocity) < m_minAngularVelocity && m_haveActed))
         {
 
             if (m_inGoal > 0)

@@ -140,7 +140,10 @@ public class SaveManager
         // Skips exactly one save after a suppression unless overrideSupress is set. Clearing the
         // flag lets later saves through.
         if(m_supressSave && !overrideSupress)
+        {
+            m_supressSave = false;
             return;
+        }
         m_supressSave = false;
         JCloudData.Save();
 

@@ -54,6 +54,7 @@ public class ShakeCard : UnityEngine.MonoBehaviour
         GameAnalyticsSDK.GameAnalytics.NewDesignEvent ("Share:" + (m_isNewShake ? "NewShake" : "Shakeopedia"));
         NPBinding.UI.SetPopoverPointAtLastTouchPosition();
         NPBinding.Sharing.ShowView ( _shareSheet, FinishedSharing );
+        UnityEngine.Object.Destroy (snapShot);
     }
 
     private void FinishedSharing ( VoxelBusters.NativePlugins.eShareResult _result )

@@ -312,6 +312,7 @@ public class UI : MonoBehaviour
 
         NPBinding.UI.SetPopoverPointAtLastTouchPosition();
         NPBinding.Sharing.ShowView(_shareSheet, FinishedSharing);
+        Destroy(snapShot);
     }
 
     void FinishedSharing(eShareResult _result)
@@ -372,7 +373,7 @@ public class UI : MonoBehaviour
     {
         if (success)
         {
-            PlayerPrefs.HasKey("cancelledAuthentication");
+            PlayerPrefs.DeleteKey("cancelledAuthentication");
             Social.ShowAchievementsUI();
         }
     }
@@ -381,7 +382,7 @@ public class UI : MonoBehaviour
     {
         if (success)
         {
-            PlayerPrefs.HasKey("cancelledAuthentication");
+            PlayerPrefs.DeleteKey("cancelledAuthentication");
             Social.ShowLeaderboardUI();
         }
     }

@@ -17,7 +17,7 @@ public class loadingSwirlRotate : MonoBehaviour {
         if(time > m_timePerStep)
         {
             // Each step turns by a fixed angle; m_stepCount must not be zero.
-            transform.Rotate(Vector3.back, (360 / m_stepCount));
+            transform.Rotate(Vector3.back, (360f / m_stepCount));
             time = 0;
         }
 	}

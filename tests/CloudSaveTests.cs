@@ -54,7 +54,7 @@ public class CloudSaveTests
     }
 
     [Fact]
-    public void NewDeviceSavesWaitWhileTheJumpIsOfferedAndStayUnlocksItWithAForcedSave()
+    public void NewDeviceSkipsOneSaveWhenTheJumpIsOfferedAndStayKeepsTheCloudLevelWithAForcedSave()
     {
         using (var play = new Play().Saved())
         {
@@ -63,7 +63,10 @@ public class CloudSaveTests
             Slide(play, 2.5f);
             Assert.True(JumpOffered(play));
             Assert.Equal(1, play.Levels.ActiveLevelIndex);
-            Assert.False(play.Said("cloud: saved"));
+            // The goal's save is skipped; the perfect and the level reached are saved.
+            Assert.Equal(2, play.Lines.Count(l => l.StartsWith("cloud: saved")));
+            Assert.StartsWith("{\"Level\":1,\"infBest\":0,\"Perfect\":\"1", CloudSave(cloud));
+            play.Lines.Clear();
             play.Do("dialog Stay");
             Assert.True(play.Said("cloud: saved Game"));
             Assert.StartsWith("{\"Level\":9,", CloudSave(cloud));
