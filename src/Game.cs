@@ -285,30 +285,30 @@ public class Game : MonoBehaviour
 		while (true)
 		{
 			var everythingFine = true;
-			foreach (var gameObject in FindObjectsOfType(typeof(GameObject)))
+			foreach (GameObject gameObject in FindObjectsOfType(typeof(GameObject)))
 			{
-				if (((GameObject)gameObject).transform.root == ((GameObject)gameObject).transform && ((GameObject)gameObject).name == "Main Camera")
+				if (gameObject.transform.root == gameObject.transform && gameObject.name == "Main Camera")
 				{
-					m_mainCamera = ((GameObject)gameObject).GetComponent<Camera>();
+					m_mainCamera = gameObject.GetComponent<Camera>();
 				}
 
-				if (((GameObject)gameObject).transform.root == ((GameObject)gameObject).transform && ((GameObject)gameObject).name == "UI Camera")
+				if (gameObject.transform.root == gameObject.transform && gameObject.name == "UI Camera")
 				{
-					m_UICamera = ((GameObject)gameObject).GetComponent<Camera>();
+					m_UICamera = gameObject.GetComponent<Camera>();
 				}
 
 				// A root object is kept only if its name is one of these six; any other root is
 				// destroyed before the game builds its own objects. Adding a new scene root
 				// requires adding its name here.
-				if (((GameObject)gameObject).transform.root == ((GameObject)gameObject).transform &&
-				    ((GameObject)gameObject).name != "Game" &&
-				    ((GameObject)gameObject).name != "Main Camera" &&
-				    ((GameObject)gameObject).name != "SupersonicEvents" &&
-				    ((GameObject)gameObject).name != "UI Camera" &&
-				    ((GameObject)gameObject).name != "Directional light" &&
-				    ((GameObject)gameObject).name != "GameAnalytics")
+				if (gameObject.transform.root == gameObject.transform &&
+				    gameObject.name != "Game" &&
+				    gameObject.name != "Main Camera" &&
+				    gameObject.name != "SupersonicEvents" &&
+				    gameObject.name != "UI Camera" &&
+				    gameObject.name != "Directional light" &&
+				    gameObject.name != "GameAnalytics")
 				{
-					DestroyImmediate((GameObject)gameObject);
+					DestroyImmediate(gameObject);
 					everythingFine = false;
 					break;
 				}
@@ -1668,7 +1668,7 @@ public class Game : MonoBehaviour
 						m_needSpawn = true;
 						m_dontFillup = true;
 
-						GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Slide:Crash:" + (int)(LevelManager.ActiveLevelIndex + 1) + ":" + (int)(LevelManager.ActiveChallengeIndex + 1));
+						GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Slide:Crash:" + (LevelManager.ActiveLevelIndex + 1) + ":" + (LevelManager.ActiveChallengeIndex + 1));
 						LevelManager.MilkshakeShatter();
 						m_currentShakeTime = m_screenShakeTime;
 						
@@ -1756,11 +1756,11 @@ public class Game : MonoBehaviour
 						{
 							LevelComplete();
 
-							GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Slide:LevelFinished:" + (int)(LevelManager.ActiveLevelIndex + 1) + ":" + (int)(LevelManager.ActiveChallengeIndex + 1));
+							GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Slide:LevelFinished:" + (LevelManager.ActiveLevelIndex + 1) + ":" + (LevelManager.ActiveChallengeIndex + 1));
 						}
 						else
 						{
-							GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Slide:Target:" + (int)(LevelManager.ActiveLevelIndex + 1) + ":" + (int)(LevelManager.ActiveChallengeIndex + 1));
+							GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Slide:Target:" + (LevelManager.ActiveLevelIndex + 1) + ":" + (LevelManager.ActiveChallengeIndex + 1));
 							if (LevelManager.IsInfiniteLevel())
 							{
 								AddInfiniteScore();
@@ -1781,7 +1781,7 @@ public class Game : MonoBehaviour
 					}
 					else if (m_milkshake.StoppedOutOfGoal() && !m_simulating)
 					{
-						GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Slide:Missed:" + (int)(LevelManager.ActiveLevelIndex + 1) + ":" + (int)(LevelManager.ActiveChallengeIndex + 1));
+						GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Slide:Missed:" + (LevelManager.ActiveLevelIndex + 1) + ":" + (LevelManager.ActiveChallengeIndex + 1));
 						
 						m_adController.AddSlide();
 

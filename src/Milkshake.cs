@@ -85,8 +85,8 @@ public class Milkshake : MonoBehaviour
 
     void Start()
     {
-        m_rigidBody = GetComponent<Rigidbody2D>() as Rigidbody2D;
-        m_collider = GetComponent<Collider2D>() as Collider2D;
+        m_rigidBody = GetComponent<Rigidbody2D>();
+        m_collider = GetComponent<Collider2D>();
 
 		// Slot 0 holds the collider's starting material. RemovePhysicsMaterial searches downward
 		// toward this slot when it falls back to an earlier material.
@@ -605,7 +605,7 @@ public class Milkshake : MonoBehaviour
     {
         if (c.collider.gameObject.name.StartsWith("Collider"))
         {
-            m_rgParent = c.collider.gameObject.GetComponent<Rigidbody2D>() as Rigidbody2D;
+            m_rgParent = c.collider.gameObject.GetComponent<Rigidbody2D>();
             m_lastPos = new Vector2(m_rgParent.transform.position.x, m_rgParent.transform.position.y);
         }
     }

@@ -11,7 +11,7 @@ public class SameWidthCamera : MonoBehaviour
     {
         // Orthographic size is half the view height, so this fixes the half-width at 5 units;
         // 1080x1920 gives about 8.89.
-        GetComponent<Camera>().orthographicSize = 5.0f / (float)Screen.width * (float)Screen.height;
+        GetComponent<Camera>().orthographicSize = 5.0f / Screen.width * Screen.height;
 
 		if (this.gameObject.name != "UI Camera") {
 

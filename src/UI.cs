@@ -273,14 +273,14 @@ public class UI : MonoBehaviour
         Rect rect = new Rect(0, 0, Screen.width, Screen.height);
 
         float sixteenByNine = 16f / 9f;
-        float ourAspect = (float)Screen.width / (float)Screen.height;
+        float ourAspect = (float)Screen.width / Screen.height;
 
         if (ourAspect < sixteenByNine)
         {
             Debug.Log("Crop top and bottom");
-            float topBottom = Screen.height - (float)Screen.width / sixteenByNine;
+            float topBottom = Screen.height - Screen.width / sixteenByNine;
             rect.min = new Vector2(0, topBottom/2f);
-            rect.max = new Vector2((float)Screen.width, Screen.height - topBottom/2f);
+            rect.max = new Vector2(Screen.width, Screen.height - topBottom/2f);
         }
         else if (ourAspect > sixteenByNine)
         {
