@@ -715,15 +715,15 @@ public class Game : MonoBehaviour
 	/// </summary>
 	private void UpdateToDesiredVolume()
 	{
-		float m_desiredGlobalVolume = 0;
-		float m_desiredMusicVolume = 0;
+		float desiredGlobalVolume = 0;
+		float desiredMusicVolume = 0;
 		if (m_muted == false)
-			m_desiredGlobalVolume = ExpectedGlobalVolume;
+			desiredGlobalVolume = ExpectedGlobalVolume;
 		if (m_muted == false)
-			m_desiredMusicVolume = ExpectedGlobalVolume;
+			desiredMusicVolume = ExpectedGlobalVolume;
 
-		DarkTonic.MasterAudio.MasterAudio.MasterVolumeLevel = m_desiredGlobalVolume;
-		DarkTonic.MasterAudio.MasterAudio.PlaylistMasterVolume = m_desiredMusicVolume;
+		DarkTonic.MasterAudio.MasterAudio.MasterVolumeLevel = desiredGlobalVolume;
+		DarkTonic.MasterAudio.MasterAudio.PlaylistMasterVolume = desiredMusicVolume;
 	}
 
 	public void DoJump(int level)
@@ -997,19 +997,19 @@ public class Game : MonoBehaviour
 			//This only needed to get the pixel position of the mouseclick in the pitch black
 			Quaternion camRotation = m_mainCamera.transform.rotation;
 			m_mainCamera.transform.rotation = Quaternion.identity;
-			Vector3 m_screenClick = m_mainCamera.ScreenToWorldPoint(Input.mousePosition);
+			Vector3 screenClick = m_mainCamera.ScreenToWorldPoint(Input.mousePosition);
 			m_mainCamera.transform.rotation = camRotation;
 
 			// Low-pass filters the touch X, moving 30% of the way toward the new position each
 			// frame. For example, from 0 to 1 gives 0.3, then 0.51, and so on.
-			m_screenClick.x  = m_oldScreenPos + (m_screenClick.x - m_oldScreenPos)* 0.3f;
+			screenClick.x  = m_oldScreenPos + (screenClick.x - m_oldScreenPos)* 0.3f;
 
-			m_oldScreenPos = m_screenClick.x;
+			m_oldScreenPos = screenClick.x;
 
 
 			float oldWorldPull = m_currentWorldPull;
 			//See where the swipe has progressed to
-			m_currentWorldPull = m_startTouch.x - m_screenClick.x;
+			m_currentWorldPull = m_startTouch.x - screenClick.x;
 
 
 			m_attemptedWorldPull = m_currentWorldPull;

@@ -512,9 +512,9 @@ public class Level : object
                  else
                  {
                      var nextEdge = edgesToBuildFrom[i][n + 1];
-                     var prevStep1 = nextEdge.MoveDown(offset + chunkinessAmount * Mathf.Sin(nextEdge.a.x * chunkinessFrequency), angle);
+                     var nextStep1 = nextEdge.MoveDown(offset + chunkinessAmount * Mathf.Sin(nextEdge.a.x * chunkinessFrequency), angle);
                      var curStep1 = edgesToBuildFrom[i][n].MoveDown(offset + chunkinessAmount * Mathf.Sin(edgesToBuildFrom[i][n].b.x * chunkinessFrequency), angle);
-                     bottomRight = prevStep1.LineIntersectionPoint(curStep1);
+                     bottomRight = nextStep1.LineIntersectionPoint(curStep1);
                  }
                 
                  barGeometry.m_preIslandBottomPoints[barGeometry.m_preIslandBottomPoints.Count - 1].Add(bottomRight);

@@ -63,14 +63,14 @@ public class UIRateItNow : MonoBehaviour
 
     public void OnDialogButtonPressed(string message)
     {
-        int num = int.Parse(message);
-        Debug.Log("Pressed " + num);
-        if (num == 0)
+        int buttonIndex = int.Parse(message);
+        Debug.Log("Pressed " + buttonIndex);
+        if (buttonIndex == 0)
         {
             Application.OpenURL("market://details?id=com.drasatec.slidetheshakes2");
             SetRemindTime(long.MaxValue);
         }
-        if (num == 1)
+        if (buttonIndex == 1)
         {
             SetRemindTime(long.MaxValue);
         }
