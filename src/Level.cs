@@ -10,7 +10,7 @@ using System;
  */
 
 [Serializable]
-public class Level : object 
+public class Level
 {
      [SerializeField]
      public string m_name;
@@ -45,12 +45,12 @@ public class Level : object
      [SerializeField]
      public List<LevelChallenge> m_challenges;
 
-     public Level() : base()
+     public Level()
      {
          
      }
     
-     public Level(string name) : base() { Name = name; }
+     public Level(string name) { Name = name; }
 
      public string Name 
      {

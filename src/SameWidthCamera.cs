@@ -3,10 +3,6 @@ using UnityEngine;
 public class SameWidthCamera : MonoBehaviour 
 {
 
-    public SameWidthCamera()
-    {
-    }
-
     void Start ()
     {
         // Orthographic size is half the view height, so this fixes the half-width at 5 units;

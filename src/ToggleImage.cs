@@ -2,9 +2,6 @@ using UnityEngine;
 
 public class ToggleImage : MonoBehaviour
 {
-	public ToggleImage()
-	{
-	}
 	/// <summary>
 	/// Flips the object's active state, so each call reverses the previous one.
 	/// </summary>
